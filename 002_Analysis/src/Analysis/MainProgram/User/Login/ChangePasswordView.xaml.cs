@@ -1,0 +1,41 @@
+using ReactiveUI;
+using System;
+using System.Reactive.Disposables.Fluent;
+
+namespace Analysis.MainProgram.User.Login;
+
+/// <summary>
+/// 修改密码窗口（代码隐藏：设置 ViewModel + 响应式订阅 + 控件交互）
+/// 命令逻辑在 ChangePasswordViewModel 中
+/// </summary>
+public partial class ChangePasswordView : ReactiveWindow<ChangePasswordViewModel>
+{
+	/// <summary>
+	/// Only successful results are handled here; failure messages are left for the view model to
+	/// show.
+	/// </summary>
+	public ChangePasswordView()
+	{
+		InitializeComponent();
+
+		this.WhenActivated(disposables =>
+		{
+			DataContext = ViewModel;
+			ViewModel!.CloseAction = () => Close();
+
+			ViewModel.ChangePasswordCommand.Subscribe(result =>
+			{
+				if (result.IsSuccess)
+				{
+					HandyControl.Controls.MessageBox.Show(
+						result.Message, "修改成功",
+						System.Windows.MessageBoxButton.OK,
+						System.Windows.MessageBoxImage.Information);
+					// The message box is modal, so the window closes only after the user dismisses
+					// it.
+					Dispatcher.Invoke(() => Close());
+				}
+			}).DisposeWith(disposables);
+		});
+	}
+}
