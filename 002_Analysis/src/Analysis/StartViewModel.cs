@@ -11,13 +11,10 @@ namespace Analysis;
 public class StartViewModel : ReactiveObject, IDisposable
 {
     private readonly System.Reactive.Disposables.CompositeDisposable _disposables = new();
-    [Reactive]
     private string _searchText = string.Empty;
 
-    [Reactive]
     private string _searchResult = "请输入关键词开始搜索";
 
-    [Reactive]
     private bool _isSearching;
 
     public StartViewModel()

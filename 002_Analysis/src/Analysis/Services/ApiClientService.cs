@@ -1,4 +1,4 @@
-using Analysis.Common.Core.Dependency;
+using Analysis.Interface;
 using Analysis.Common.Core.Token;
 using Microsoft.Extensions.Logging;
 using Polly;

@@ -1,6 +1,6 @@
 using MainService.Shared.Apis;
 using MainService.Shared.Dtos.System;
-using Analysis.Common.Core.Dependency;
+using Analysis.Interface;
 
 namespace Analysis.Services;
 

@@ -63,6 +63,17 @@ namespace ReactiveUI.SourceGenerators
         }
     }
 
+    /// <summary>
+    /// How a view or view model is registered with Splat.
+    /// </summary>
+    internal enum SplatRegistrationType
+    {
+        None,
+        PerRequest,
+        LazySingleton,
+        Constant,
+    }
+
     internal static class ReactiveUISourceGeneratorsExtensions
     {
         /// <summary>

@@ -200,4 +200,9 @@ public class JwtPayload
     /// </summary>
     [JsonPropertyName("nbf")]
     public long NotBefore { get; set; } // 单位：Unix时间戳(秒)
+
+    /// <summary>
+    /// 是否为有效的登录用户（含用户ID与用户名）
+    /// </summary>
+    public bool IsValid() => UserId > 0 && !string.IsNullOrWhiteSpace(UserName);
 }

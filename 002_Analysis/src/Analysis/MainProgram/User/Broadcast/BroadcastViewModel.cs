@@ -1,8 +1,9 @@
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
 using ReactiveUI;
-using ReactiveUI.Primitives;
+using RxVoid = ReactiveUI.Primitives.RxVoid;
 using ReactiveUI.SourceGenerators;
+using MainService.Shared.Apis;
 using MainService.Shared.Dtos.System;
 using System.Reactive.Disposables;
 using System.Reactive.Disposables.Fluent;

@@ -38,4 +38,15 @@ public partial class ChangePasswordView : ReactiveWindow<ChangePasswordViewModel
 			}).DisposeWith(disposables);
 		});
 	}
+
+	/// <summary>
+	/// PasswordBox 不能绑定，密码在变更时交给视图模型
+	/// </summary>
+	private void PasswordBox_Changed(object sender, System.Windows.RoutedEventArgs e)
+	{
+		if (ViewModel is null) return;
+		if (sender == OldPasswordBox) ViewModel.OldPassword = OldPasswordBox.Password;
+		else if (sender == NewPasswordBox) ViewModel.NewPassword = NewPasswordBox.Password;
+		else ViewModel.ConfirmNewPassword = ConfirmPasswordBox.Password;
+	}
 }

@@ -1,4 +1,3 @@
-using AuthApi;
 using MainService.Shared.Dtos.Auth;
 using Serilog;
 using Splat;
@@ -9,11 +8,11 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Analysis.Common.Core;
 using Analysis.Common.Core.Token;
-using IUserSettingsService = Analysis.Services.SignalR.IUserSettingsService;
+using IUserSettingsService = Analysis.Services.IUserSettingsService;
 using ReactiveUI;
-using ReactiveUI.Primitives;
+using RxVoid = ReactiveUI.Primitives.RxVoid;
 using ReactiveUI.SourceGenerators;
-using UserLoginSettings = Analysis.Services.SignalR.UserLoginSettings;
+using UserLoginSettings = Analysis.MainProgram.User.Login.UserLoginSettings;
 
 namespace Analysis.MainProgram.User.Login;
 
@@ -131,7 +130,7 @@ public partial class ChangePasswordViewModel : ReactiveObject
                 ConfirmNewPassword = ConfirmNewPassword
             };
 
-            var httpResult = await AuthApi.AuthApi.PostWithTokenAsync<ChangePasswordRequestDto, ChangePasswordResponseDto>(
+            var httpResult = await AuthApi.PostWithTokenAsync<ChangePasswordRequestDto, ChangePasswordResponseDto>(
                 "api/auth/change-password",
                 requestDto);
 

@@ -2,6 +2,7 @@ using System;
 using System.Reactive.Disposables.Fluent;
 using System.Windows;
 using ReactiveUI;
+using Analysis.MainProgram.Core;
 using Analysis.MainProgram.Help;
 using MessageBox = HandyControl.Controls.MessageBox;
 using TaskExtensions = Analysis.MainProgram.Core.TaskExtensions;
@@ -15,6 +16,7 @@ namespace Analysis.MainProgram.User.Login
         public LoginView()
         {
             InitializeComponent();
+            Password.PasswordChanged += (_, _) => ViewModel!.Password = Password.SecurePassword;
 
             this.WhenActivated(disposables =>
             {

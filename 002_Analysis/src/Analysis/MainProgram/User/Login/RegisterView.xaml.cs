@@ -40,6 +40,16 @@ namespace Analysis.MainProgram.User.Login
             Closed += (s, e) => ViewModel?.Dispose();
         }
 
+        /// <summary>
+        /// PasswordBox 不能绑定，密码在变更时交给视图模型
+        /// </summary>
+        private void PasswordBox_Changed(object sender, RoutedEventArgs e)
+        {
+            if (ViewModel is null) return;
+            if (sender == PasswordBox) ViewModel.Password = PasswordBox.Password;
+            else ViewModel.ConfirmPassword = ConfirmPasswordBox.Password;
+        }
+
         /// <summary>正在打开的用户协议窗口标志，防止重复打开（弹窗等待期间再次点击）</summary>
         private bool _agreementWindowOpen;
 

@@ -3,7 +3,7 @@ using Analysis.Config;
 using MainService.Shared.Dtos.Auth;
 using Microsoft.Extensions.Configuration;
 using ReactiveUI;
-using ReactiveUI.Primitives;
+using RxVoid = ReactiveUI.Primitives.RxVoid;
 using ReactiveUI.SourceGenerators;
 using System.Reactive;
 using System.Reactive.Linq;
@@ -11,6 +11,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Splat;
 using Serilog;
+using TaskExtensions = Analysis.MainProgram.Core.TaskExtensions;
 
 namespace Analysis.MainProgram.User.Login
 {

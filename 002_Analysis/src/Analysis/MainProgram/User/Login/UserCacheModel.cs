@@ -33,5 +33,8 @@ namespace Analysis.MainProgram.User.Login
 
         // 已读广播进度
         public long LastReadBroadcastId { get; set; } = 0;
+
+        // 设备ID（首次登录时生成，之后一直沿用）
+        public string DeviceId { get; set; } = string.Empty;
     }
 }

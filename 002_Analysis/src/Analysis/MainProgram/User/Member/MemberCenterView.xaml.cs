@@ -3,7 +3,7 @@ using Analysis.MainProgram.User.Login;
 using MainService.Shared.Dtos.Member;
 using MainService.Shared.Modules.User;
 using ReactiveUI;
-using ReactiveUI.Primitives;
+using RxVoid = ReactiveUI.Primitives.RxVoid;
 using ReactiveUI.SourceGenerators;
 using System;
 using System.Collections.Generic;

@@ -15,7 +15,7 @@ using MainService.Shared.Dtos.Admin;
 using MainService.Shared.Dtos.Ticket;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
-using ReactiveUI.Primitives;
+using RxVoid = ReactiveUI.Primitives.RxVoid;
 using Serilog;
 using Splat;
 using MessageBox = HandyControl.Controls.MessageBox;
