@@ -52,11 +52,12 @@ public static class TestApp
         return (server, config);
     }
 
-    /// <summary>Writes ApiService:BaseUrl into the user configuration file and reloads the configuration.</summary>
-    public static void PointUserConfigAt(string baseUrl)
+    /// <summary>Writes the ApiService section into the user configuration file and reloads the configuration.</summary>
+    public static void PointUserConfigAt(string baseUrl, bool enableSms = false)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(InstallLayout.UserConfigPath)!);
-        File.WriteAllText(InstallLayout.UserConfigPath, JsonSerializer.Serialize(new { ApiService = new { BaseUrl = baseUrl } }));
+        File.WriteAllText(InstallLayout.UserConfigPath,
+            JsonSerializer.Serialize(new { ApiService = new { BaseUrl = baseUrl, EnableSmsVerification = enableSms } }));
         if (Started.IsValueCreated) Config.Reload();
     }
 
@@ -85,6 +86,13 @@ public static class TestApp
             IsRememberChecked = false
         };
         return await vm.LoginCommand.Execute();
+    }
+
+    /// <summary>Waits for work that a view model starts without awaiting (up to five seconds).</summary>
+    public static async Task WaitUntil(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !condition(); i++) await Task.Delay(50);
+        Assert.True(condition());
     }
 
     public static Task SignOutLocallyAsync() => Get<ITokenService>().ClearAllTokensAsync();
