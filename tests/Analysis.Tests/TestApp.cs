@@ -32,6 +32,7 @@ public static class TestApp
     public static string BaseUrl => Started.Value.Server.Urls.First() + "/";
     public static StandInStore Store => Started.Value.Server.Services.GetRequiredService<StandInStore>();
     public static IConfigurationRoot Config => Started.Value.Config;
+    public static IConfiguration ServerConfig => Started.Value.Server.Configuration;
 
     /// <summary>Starts the stand-in and the program's services (idempotent).</summary>
     public static void EnsureStarted() => _ = Started.Value;
