@@ -5,12 +5,14 @@ using Analysis.MainProgram;
 using Analysis.MainProgram.User.Login;
 using Analysis.Services;
 using Analysis.Services.SignalR;
+using ApiServer;
 using MainService.Shared.Dtos.Admin;
 using MainService.Shared.Dtos.Auth;
 using MainService.Shared.Dtos.Ticket;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Analysis.Tests.Login;
@@ -45,30 +47,45 @@ public class SessionTests
     }
 
     [Fact]
-    public async Task Backup_domain_becomes_the_base_url_that_the_login_uses()
+    public async Task After_a_backup_domain_sign_in_refresh_push_dashboard_and_sign_out_reach_that_domain()
     {
         TestApp.EnsureStarted();
+        // A second stand-in with its own signing key: the startup domain would refuse its tokens.
+        await using var backup = ApiServerHost.Build(["--urls=http://127.0.0.1:0", "--Auth:SigningKey=backup-domain-key"]);
+        await backup.StartAsync();
+        var backupUrl = backup.Urls.First() + "/";
+        var backupStore = backup.Services.GetRequiredService<StandInStore>();
         TestApp.PointUserConfigAt("http://127.0.0.1:9/");
+        using var main = new MainViewModel { StockCode = "000001" };
         using var vm = new LoginViewModel
         {
             UserName = TestApp.AdminName,
             Password = Common.Core.PublicHelper.StringToSecureString(TestApp.AdminPassword),
             IsAgreeChecked = true,
             IsRememberChecked = false,
-            BackupDomain = TestApp.BaseUrl
+            BackupDomain = backupUrl
         };
-        var results = new List<LoginResult>();
-        using var _ = vm.LoginCommand.Subscribe(results.Add);
 
         try
         {
-            await vm.UseBackupDomainCommand.Execute();
+            var result = await vm.UseBackupDomainCommand.Execute();
+            Assert.True(result.IsSuccess, result.Message);
+            Assert.Equal(backupUrl, TestApp.Config["ApiService:BaseUrl"]);
+            var signedInToken = backupStore.FindUser(TestApp.AdminName)!.RefreshToken;
 
-            Assert.True(Assert.Single(results).IsSuccess, results[0].Message);
-            Assert.Equal(TestApp.BaseUrl, TestApp.Config["ApiService:BaseUrl"]);
+            await main.OnSignedInAsync();
+            await main.LoadStockCommand.Execute();
+            Assert.Equal("已连接", main.StatusBar.ConnectionStatusText);
+            Assert.Equal((5, ""), (main.Intraday.Rows.Count, main.Intraday.ErrorMessage));
+            Assert.NotEqual(signedInToken, backupStore.FindUser(TestApp.AdminName)!.RefreshToken);
+
+            await main.SignOutCommand.Execute();
+            Assert.Null(backupStore.FindUser(TestApp.AdminName)!.RefreshToken);
         }
         finally
         {
+            await TestApp.Get<IStockSignalRService>().StopAsync();
+            await TestApp.SignOutLocallyAsync();
             TestApp.PointUserConfigAt(TestApp.BaseUrl);
         }
     }
@@ -85,11 +102,23 @@ public class SessionTests
         Assert.True(signalR.IsConnectedSync);
         Assert.Equal(("已连接", true), (main.StatusBar.ConnectionStatusText, main.IsSignedIn));
 
+        // As a "remember me" + "auto login" sign-in leaves them (DPAPI does not run here).
+        var settingsService = TestApp.Get<IUserSettingsService>();
+        var settings = await settingsService.LoadAsync();
+        (settings.Settings.RememberMe, settings.Settings.AutoLogin, settings.CurrentUser.EncryptedPassword) = (true, true, "saved");
+        await settingsService.SaveAsync(settings);
+
         await main.SignOutCommand.Execute();
         Assert.Null(TestApp.Store.FindUser(userName)!.RefreshToken);
         Assert.Null(await TestApp.Get<ITokenService>().GetAccessTokenAsync());
         Assert.False(signalR.IsConnectedSync);
         Assert.Equal(("已断开", false, "未登录"), (main.StatusBar.ConnectionStatusText, main.IsSignedIn, main.UserText));
+
+        // The next login window keeps the name but does not sign in by itself.
+        using var next = new LoginViewModel();
+        await next.InitializeOnActivatedAsync();
+        Assert.Equal((userName, false), (next.UserName, next.IsAutoLoginChecked));
+        Assert.Null(TestApp.Get<ITokenService>().CurrentUser);
     }
 
     [Fact]
@@ -109,10 +138,12 @@ public class SessionTests
     }
 
     [Fact]
-    public async Task Refresh_success_renews_the_pair_and_a_rejection_signs_the_user_out()
+    public async Task Refresh_success_renews_the_pair_and_a_rejection_signs_the_user_out_and_stops_the_push()
     {
         var userName = await TestApp.RegisterUserAsync("refresh");
         await TestApp.SignInAsync(userName, "Passw0rd1");
+        using var main = new MainViewModel();
+        await main.OnSignedInAsync();
         var tokens = TestApp.Get<ITokenService>();
         var loggedOut = new List<LogoutCategory>();
         tokens.LoggedOut += loggedOut.Add;
@@ -128,6 +159,8 @@ public class SessionTests
             Assert.Null(await tokens.GetAccessTokenAsync(forceRefresh: true));
             Assert.Null(tokens.CurrentUser);
             Assert.Equal([LogoutCategory.RefreshRejected], loggedOut);
+            Assert.Equal("登录已失效，请重新登录", main.UserText);
+            await TestApp.WaitUntil(() => main.StatusBar.ConnectionStatusText == "已断开");
         }
         finally
         {

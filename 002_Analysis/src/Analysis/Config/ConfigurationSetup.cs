@@ -66,9 +66,8 @@ namespace Analysis.Config
             // threw earlier.
             if (string.IsNullOrWhiteSpace(BindApiServiceOptions(configuration).BaseUrl))
                 throw new ArgumentNullException(nameof(ApiServiceOptions.BaseUrl), "appsettings.json中[ApiService:BaseUrl]不能为空，请检查配置");
-            // HubPath is what gets checked, even though the message names HubUrl.
             if (string.IsNullOrWhiteSpace(BindSignalROptions(configuration).HubPath))
-                throw new ArgumentNullException(nameof(StockSignalROptions.HubPath), "appsettings.json中[SignalR:HubUrl]不能为空，请检查配置");
+                throw new ArgumentNullException(nameof(StockSignalROptions.HubPath), "appsettings.json中[SignalR:HubPath]不能为空，请检查配置");
             var tokenSection = BindTokenServiceOptions(configuration);
             if (string.IsNullOrWhiteSpace(tokenSection.RefreshTokenPath))
                 throw new ArgumentNullException(nameof(tokenSection.RefreshTokenPath), "appsettings.json中[TokenService:RefreshTokenPath] 不能为空，请检查配置");

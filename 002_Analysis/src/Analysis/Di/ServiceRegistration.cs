@@ -7,6 +7,7 @@ using Analysis.Services;
 using Analysis.Services.SignalR;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Primitives;
 using ReactiveUI.Builder;
 using ReactiveUI.Wpf;
 using Serilog;
@@ -28,8 +29,16 @@ public static class ServiceRegistration
         var services = new ServiceCollection();
         services.AddSingleton(configuration);
         services.AddSingleton(ConfigurationSetup.BindApiServiceOptions(configuration));
-        services.AddSingleton(ConfigurationSetup.BindSignalROptions(configuration));
-        services.AddSingleton(ConfigurationSetup.BindTokenServiceOptions(configuration));
+        var signalROptions = ConfigurationSetup.BindSignalROptions(configuration);
+        var tokenServiceOptions = ConfigurationSetup.BindTokenServiceOptions(configuration);
+        // 配置重新加载（启用备用域名）后，Hub 与刷新令牌的完整地址随新的 BaseUrl 更新
+        ChangeToken.OnChange(configuration.GetReloadToken, () =>
+        {
+            signalROptions.HubUrl = ConfigurationSetup.BindSignalROptions(configuration).HubUrl;
+            tokenServiceOptions.RefreshTokenUrl = ConfigurationSetup.BindTokenServiceOptions(configuration).RefreshTokenUrl;
+        });
+        services.AddSingleton(signalROptions);
+        services.AddSingleton(tokenServiceOptions);
         services.AddLogging(builder => builder.AddSerilog(dispose: false));
 
         // BaseUrl is read each time a client is created, so a changed ApiService:BaseUrl (backup domain) applies at once.

@@ -1,5 +1,6 @@
 using Analysis.Common;
 using Analysis.Common.Core.Token;
+using Analysis.MainProgram.Core;
 using Analysis.MainProgram.Dashboard;
 using Analysis.Services;
 using Analysis.Services.SignalR;
@@ -116,6 +117,12 @@ public partial class MainViewModel : ReactiveObject, IDisposable
 
         await _tokenService.ClearAllTokensAsync();
         await _signalRService.StopAsync();
+
+        // 退出后下次打开登录窗口不再自动登录：清除保存的密码与自动登录（保留用户名）
+        var settings = await _userSettingsService.LoadAsync();
+        settings.CurrentUser.EncryptedPassword = string.Empty;
+        settings.Settings.AutoLogin = false;
+        await _userSettingsService.SaveAsync(settings);
         Log.Information("已退出登录");
     }
 
@@ -125,6 +132,9 @@ public partial class MainViewModel : ReactiveObject, IDisposable
         UserText = category == LogoutCategory.RefreshRejected ? "登录已失效，请重新登录" : "未登录";
         StatusBar.HasBroadcast = false;
         StatusBar.BroadcastTickerText = string.Empty;
+        // 刷新被拒绝时同样断开行情推送（主动退出由 SignOutAsync 断开）
+        if (category == LogoutCategory.RefreshRejected)
+            _signalRService.StopAsync().FireAndForgetSafe();
     }
 
     public void Dispose()

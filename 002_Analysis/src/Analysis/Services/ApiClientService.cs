@@ -15,7 +15,7 @@ namespace Analysis.Services;
 /// </summary>
 public class ApiClientService : IApiClientService, ITransientDependency
 {
-    private readonly HttpClient _httpClient;
+    private readonly IHttpClientFactory _httpClientFactory;
     private readonly ITokenService _tokenService;
     private readonly ILogger<ApiClientService> _logger;
     private readonly AsyncRetryPolicy<HttpResponseMessage> _retryPolicy;
@@ -25,10 +25,13 @@ public class ApiClientService : IApiClientService, ITransientDependency
         PropertyNamingPolicy = JsonNamingPolicy.CamelCase
     };
 
+    // Created per request, so a BaseUrl changed by a backup-domain sign-in applies to clients made before it.
+    private HttpClient _httpClient => _httpClientFactory.CreateClient("TokenClient");
+
     public ApiClientService(IHttpClientFactory httpClientFactory, ITokenService tokenService,
         ILogger<ApiClientService> logger)
     {
-        _httpClient = httpClientFactory.CreateClient("TokenClient");
+        _httpClientFactory = httpClientFactory;
         _tokenService = tokenService;
         _logger = logger;
 
