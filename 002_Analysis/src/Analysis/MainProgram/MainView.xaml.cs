@@ -26,11 +26,27 @@ public partial class MainView : ReactiveWindow<MainViewModel>
         Closed += (_, _) => ViewModel?.Dispose();
     }
 
-    private async void ShowLogin()
+    private LoginView? _loginView;
+
+    /// <summary>
+    /// 非模态显示登录窗口：未登录时主窗口与菜单（注册等）仍可使用；登录成功关闭窗口后进入登录态
+    /// </summary>
+    private void ShowLogin()
     {
-        new LoginView { ViewModel = new LoginViewModel(), Owner = this }.ShowDialog();
-        if (Locator.Current.GetService<ITokenService>()?.CurrentUser is not null)
-            await ViewModel!.OnSignedInAsync();
+        if (_loginView is not null)
+        {
+            _loginView.Activate();
+            return;
+        }
+
+        _loginView = new LoginView { ViewModel = new LoginViewModel(), Owner = this };
+        _loginView.Closed += async (_, _) =>
+        {
+            _loginView = null;
+            if (Locator.Current.GetService<ITokenService>()?.CurrentUser is not null)
+                await ViewModel!.OnSignedInAsync();
+        };
+        _loginView.Show();
     }
 
     private void ShowWindow(Window window, bool modal = false)
