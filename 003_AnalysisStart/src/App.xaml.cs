@@ -245,10 +245,11 @@ public partial class App : Application
             try
             {
                 string? path = p.MainModule?.FileName;
-                // Matching on the Root prefix keeps a same-named Analysis process installed in
-                // another folder from blocking this launch; MainModule can throw for processes
-                // this user cannot inspect, and those are skipped.
-                if (path != null && path.StartsWith(Root, StringComparison.OrdinalIgnoreCase))
+                // Matching on Root plus a trailing separator keeps a same-named Analysis process
+                // installed in another folder, a sibling such as "RootX" included, from blocking
+                // this launch; MainModule can throw for processes this user cannot inspect, and
+                // those are skipped.
+                if (path != null && path.StartsWith(Root + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                     return true;
             }
             catch { }

@@ -9,15 +9,16 @@ namespace MainService.Shared.Entities;
 public class UserWatchlist
 {
     /// <summary>
-    /// 用户 ID（主键）
+    /// 用户 ID（复合主键的一部分）
     /// </summary>
     [SugarColumn(IsPrimaryKey = true)]
     public int UserId { get; set; }
 
 
     /// <summary>
-    /// 股票完整代码（带市场前缀，如 SH600000）
+    /// 股票完整代码（带市场前缀，如 SH600000），复合主键的一部分
     /// </summary>
+    [SugarColumn(IsPrimaryKey = true)]
     public string SecuCode { get; set; } = string.Empty;
 
     /// <summary>
@@ -47,7 +48,7 @@ public class UserWatchlist
     /// <summary>
     /// 创建时间
     /// </summary>
-    [SugarColumn(ColumnName = "created_at", IsOnlyIgnoreInsert = true)]
+    [SugarColumn(ColumnName = "created_at", IsOnlyIgnoreUpdate = true)]
     public DateTime CreatedAt { get; set; } = DateTime.Now;
 
     /// <summary>

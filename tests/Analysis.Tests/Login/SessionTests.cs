@@ -113,6 +113,7 @@ public class SessionTests
         Assert.Null(await TestApp.Get<ITokenService>().GetAccessTokenAsync());
         Assert.False(signalR.IsConnectedSync);
         Assert.Equal(("已断开", false, "未登录"), (main.StatusBar.ConnectionStatusText, main.IsSignedIn, main.UserText));
+        Assert.True(main.StatusBar.NotRunning);
 
         // The next login window keeps the name but does not sign in by itself.
         using var next = new LoginViewModel();

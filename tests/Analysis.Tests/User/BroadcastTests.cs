@@ -54,13 +54,20 @@ public class BroadcastTests
     }
 
     [Fact]
-    public async Task A_failing_call_shows_the_load_failure()
+    public async Task A_failing_call_shows_the_load_failure_and_leaves_no_unhandled_error()
     {
         TestApp.EnsureStarted();
         await TestApp.SignOutLocallyAsync();
+        var unhandled = new List<Exception>();
+        EventHandler<UnobservedTaskExceptionEventArgs> record = (_, e) => unhandled.Add(e.Exception.GetBaseException());
+        TaskScheduler.UnobservedTaskException += record;
 
-        using var vm = await LoadedAsync();
+        using (var vm = await LoadedAsync())
+            Assert.Equal("公告加载失败：用户未登录或凭证已过期，请重新登录", vm.TipInfo);
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        TaskScheduler.UnobservedTaskException -= record;
 
-        Assert.Equal("公告加载失败：用户未登录或凭证已过期，请重新登录", vm.TipInfo);
+        Assert.DoesNotContain(unhandled, e => e is ApiException);
     }
 }

@@ -25,7 +25,7 @@ namespace Analysis.Common
             var paramStr = parameter as string;   // 将参数转为字符串
             if (!string.IsNullOrWhiteSpace(paramStr))  // 参数不为空白时解析
             {
-                var colors = paramStr.Split(',');  // 分割参数（以逗号为分隔符）
+                var colors = ConverterTools.SplitColors(paramStr);  // 分割参数（以括号外的逗号为分隔符）
                 if (colors.Length >= 1)  // 前值为成功色
                 {
                     // An unparsable colour falls back to the property default rather than failing

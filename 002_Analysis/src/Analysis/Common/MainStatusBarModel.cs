@@ -17,11 +17,9 @@ public partial class MainStatusBarModel : ReactiveObject
         get => _notRunning;
         set
         {
-            // The field is first overwritten with !IsRunning, and RaiseAndSetIfChanged then
-            // compares against that. Example: IsRunning false, set true, no notification, though
-            // the field ends up true. It is not refreshed when IsRunning changes.
-            _notRunning = !_isRunning;
-            this.RaiseAndSetIfChanged(ref _notRunning, value);
+            // NotRunning is always !IsRunning: setting it sets IsRunning, and the constructor's
+            // subscription updates the field and raises the change.
+            IsRunning = !value;
         }
     }
 
@@ -66,6 +64,8 @@ public partial class MainStatusBarModel : ReactiveObject
 
     public MainStatusBarModel()
     {
+        this.WhenAnyValue(x => x.IsRunning)
+            .Subscribe(running => this.RaiseAndSetIfChanged(ref _notRunning, !running, nameof(NotRunning)));
         ReSetConfig();
     }
 

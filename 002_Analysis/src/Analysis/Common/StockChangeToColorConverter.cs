@@ -43,8 +43,8 @@ namespace Analysis.Common
             var paramStr = parameter as string;  // 将参数转为字符串
             if (!string.IsNullOrWhiteSpace(paramStr))  // 参数不为空白时解析
             {
-                // 以逗号分隔："Red, Green, Black" → ["Red", " Green", " Black"]，各项随后去除首尾空格
-                var colors = paramStr.Split(new[] { ',' }, StringSplitOptions.None);
+                // 以括号外的逗号分隔："Red, Green, Black" → ["Red", " Green", " Black"]，各项随后去除首尾空格
+                var colors = ConverterTools.SplitColors(paramStr);
                 if (colors.Length >= 1)  // 第一个值为涨色
                 {
                     // A missing or empty segment (for example ",Blue") keeps the default colour
@@ -114,6 +114,12 @@ namespace Analysis.Common
     /// </summary>
     internal static class ConverterTools
     {
+        /// <summary>
+        /// 按逗号拆分颜色参数，RGB(r,g,b) 括号内的逗号不拆分
+        /// </summary>
+        internal static string[] SplitColors(string paramStr) =>
+            System.Text.RegularExpressions.Regex.Split(paramStr, @",(?![^(]*\))");
+
         internal static SolidColorBrush ParseColorToBrush(string colorStr)
         {
             // 空值检查

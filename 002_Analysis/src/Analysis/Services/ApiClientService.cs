@@ -46,6 +46,8 @@ public class ApiClientService : IApiClientService, ITransientDependency
                 {
                     _logger.LogWarning("API 请求重试 {RetryCount}，等待 {Timespan}秒。状态码: {StatusCode}, 异常: {ExceptionMessage}",
                         retryCount, timespan.TotalSeconds, outcome.Result?.StatusCode, outcome.Exception?.Message);
+                    // 丢弃的响应在重试前释放
+                    outcome.Result?.Dispose();
                 });
     }
 
@@ -184,7 +186,7 @@ public class ApiClientService : IApiClientService, ITransientDependency
         {
             // requestAction runs once per attempt, so it must create a new request each time it is
             // called.
-            var httpResponse = await _retryPolicy.ExecuteAsync(requestAction);
+            using var httpResponse = await _retryPolicy.ExecuteAsync(requestAction);
             if (httpResponse.IsSuccessStatusCode)
             {
                 var dto = await httpResponse.Content.ReadFromJsonAsync<ResponseDto<T>>(_jsonOptions, cancellationToken);

@@ -23,6 +23,7 @@ public class PublicHelper
 
     public static SecureString? StringToSecureString(string? text)
     {
+        if (text is null) return null;
         var ret = new SecureString();
         foreach (var item in text)
             ret.AppendChar(item);

@@ -31,16 +31,25 @@ public static class DialogTextBox
         // 1. 确保 UI 线程
         if (System.Windows.Application.Current?.Dispatcher != null && !System.Windows.Application.Current.Dispatcher.CheckAccess())
         {
-            // Marshals synchronously. The calling thread blocks until the dialog closes and
-            // receives its result.
-            return System.Windows.Application.Current.Dispatcher.Invoke(() =>
-                Show(defaultMessage, title, width, height, owner));
+            // Waits here, off the UI thread, for an earlier dialog to close, then marshals
+            // synchronously. The calling thread blocks until the dialog closes and receives its result.
+            _semaphore.Wait();
+            try
+            {
+                return System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                    Show(defaultMessage, title, width, height, owner));
+            }
+            finally
+            {
+                _semaphore.Release();
+            }
         }
 
-        // 2. 串行化执行（等待前一个对话框关闭）
-        _semaphore.Wait();
-        // Release in finally runs only after Wait succeeded. The owner falls back to the main
-        // window, then to an active window. With neither, the dialog centers on the screen.
+        // 2. 串行化执行：UI 线程不能等待（前一个对话框的模态循环也在此线程上），
+        // 信号量被占用时（由上面的调用线程持有，或前一个对话框仍开着）直接在其上弹出
+        var acquired = _semaphore.Wait(0);
+        // The owner falls back to the main window, then to an active window. With neither, the
+        // dialog centers on the screen.
         try
         {
             // 3. 获取 owner 窗口（主窗口或指定窗口）
@@ -84,7 +93,7 @@ public static class DialogTextBox
         finally
         {
             // Released in finally so a throwing dialog does not block every later one.
-            _semaphore.Release();
+            if (acquired) _semaphore.Release();
         }
     }
 
@@ -102,8 +111,8 @@ public static class DialogTextBox
         if (System.Windows.Application.Current?.Dispatcher != null && !System.Windows.Application.Current.Dispatcher.CheckAccess())
         {
             // ShowAsync takes title first, Show takes defaultMessage first. On the UI thread the
-            // call below moves Show to a pool thread, which marshals back through
-            // Dispatcher.Invoke and blocks until the dialog closes.
+            // call below moves Show to a pool thread, which waits for an earlier dialog there,
+            // marshals back through Dispatcher.Invoke and blocks until the dialog closes.
             return await System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
                 Show(defaultMessage, title, width, height, owner));
         }

@@ -55,8 +55,8 @@ public partial class BroadcastViewModel : ReactiveObject, IDisposable
             _logger.LogError(ex, "公告加载失败");
         }).DisposeWith(_disposables);
 
-        // 初始加载
-        RefreshCommand.Execute().Subscribe();
+        // 初始加载（失败已由 ThrownExceptions 处理，这里只需吞掉执行流的错误）
+        RefreshCommand.Execute().Subscribe(_ => { }, _ => { });
     }
 
     private async Task LoadAsync()

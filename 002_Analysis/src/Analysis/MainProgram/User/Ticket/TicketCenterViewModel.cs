@@ -440,6 +440,11 @@ public partial class TicketCenterViewModel : ReactiveObject
                 return;
             }
 
+            // A result for a ticket that is no longer selected, or a poll that ends while the create
+            // form is open, is dropped so it neither moves the selection back nor closes the form.
+            if (SelectedTicket != item || (quiet && IsCreating))
+                return;
+
             // The count is only used to log that a quiet poll brought new replies.
             var prevCount = Messages.Count;
             SelectedTicket = item;
