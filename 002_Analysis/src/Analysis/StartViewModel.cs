@@ -17,6 +17,8 @@ public class StartViewModel : ReactiveObject, IDisposable
 
     private bool _isSearching;
 
+    private int _searchId;
+
     public StartViewModel()
     {
         // Throttle waits for 500 ms without a change; typing "ab" then pausing runs one search for
@@ -53,6 +55,7 @@ public class StartViewModel : ReactiveObject, IDisposable
 
     private async Task ExecuteSearch(string keyword)
     {
+        var searchId = ++_searchId;
         IsSearching = true;
         SearchResult = $"正在搜索「{keyword}」...";
 
@@ -60,6 +63,8 @@ public class StartViewModel : ReactiveObject, IDisposable
         // is visible.
         await Task.Delay(1000);
 
+        // A newer search started meanwhile; it sets the result and ends the loading state.
+        if (searchId != _searchId) return;
         SearchResult = $"搜索结果：找到与「{keyword}」相关的内容（ReactiveUI Demo）";
         IsSearching = false;
     }

@@ -9,6 +9,7 @@ public class PublicHelper
 {
     public static string? SecureStringToString(SecureString? ss)
     {
+        if (ss is null) return null;
         IntPtr bstr = Marshal.SecureStringToBSTR(ss);
         try
         {

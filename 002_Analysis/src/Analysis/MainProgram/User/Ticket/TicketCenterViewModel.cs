@@ -486,13 +486,16 @@ public partial class TicketCenterViewModel : ReactiveObject
 
         IsSending = true;
         ErrorMessage = string.Empty;
+        // The reply belongs to the ticket selected when it was sent, even if the user selects
+        // another ticket while it is on its way.
+        var ticket = SelectedTicket;
         try
         {
             var result = await AuthApi.PostWithTokenAsync<TicketReplyRequestDto, AdminResultDto>(
                 IsAdmin ? "api/ticket/admin-reply" : "api/ticket/reply",
                 new TicketReplyRequestDto
                 {
-                    TicketId = SelectedTicket.Id,
+                    TicketId = ticket.Id,
                     Content = InputText.Trim()
                 });
             if (!result.TransportOk)
@@ -508,26 +511,27 @@ public partial class TicketCenterViewModel : ReactiveObject
                 return;
             }
 
-            // The sent message is appended locally instead of reloaded; the next detail load
-            // replaces the whole list from the server.
+            // The sent message is appended locally instead of reloaded, and only while its ticket is
+            // still shown; the next detail load replaces the whole list from the server.
             var sent = InputText.Trim();
-            Messages.Add(new TicketMessageDisplay
-            {
-                SenderType = IsAdmin ? "admin" : "user",
-                SenderName = IsAdmin ? "小优助理" : "我",
-                Content = sent,
-                TimeText = DateTime.Now.ToString("MM-dd HH:mm"),
-                IsMine = true,
-                AdminView = IsAdmin
-            });
+            if (SelectedTicket == ticket)
+                Messages.Add(new TicketMessageDisplay
+                {
+                    SenderType = IsAdmin ? "admin" : "user",
+                    SenderName = IsAdmin ? "小优助理" : "我",
+                    Content = sent,
+                    TimeText = DateTime.Now.ToString("MM-dd HH:mm"),
+                    IsMine = true,
+                    AdminView = IsAdmin
+                });
             InputText = string.Empty;
             // An admin reply marks the ticket "replied" and a user reply reopens it as "open". The
             // DTO is changed in place, so the derived properties must be raised.
-            SelectedTicket.Status = IsAdmin ? "replied" : "open";
-            SelectedTicket.LastReplyAt = DateTime.Now;
+            ticket.Status = IsAdmin ? "replied" : "open";
+            ticket.LastReplyAt = DateTime.Now;
             this.RaisePropertyChanged(nameof(SelectedStatusText));
             this.RaisePropertyChanged(nameof(CanReply));
-            Log.Information("工单回复已发送：{TicketNo}（身份：{Role}）", SelectedTicket.TicketNo, IsAdmin ? "管理员" : "用户");
+            Log.Information("工单回复已发送：{TicketNo}（身份：{Role}）", ticket.TicketNo, IsAdmin ? "管理员" : "用户");
         }
         finally
         {
