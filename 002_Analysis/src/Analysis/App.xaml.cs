@@ -95,8 +95,7 @@ namespace Analysis
             // Task异步异常
             TaskScheduler.UnobservedTaskException += (s, e) =>
             {
-                // 明确类型转换，避免编译歧义
-                Log.Error((Exception)e.Exception, "【异步任务】未观察的异常");
+                Log.Error(e.Exception, "【异步任务】未观察的异常");
                 // Marking observed prevents the runtime's escalation policy from treating the
                 // fault as fatal.
                 e.SetObserved();

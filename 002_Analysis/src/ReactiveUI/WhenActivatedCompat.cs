@@ -20,9 +20,9 @@ public static class WhenActivatedCompat
         where TView : class, IViewFor // 对齐 ReactiveUI 的约束（IViewFor 是 ReactiveUI 库自带接口）
     {
         // 调用 ReactiveUI 库原生的 WhenActivated 方法（方法完全归属 ReactiveUI.ViewForMixins）
-        // IViewFor 继承自 IActivatableView，因此可以显式转换
+        // IViewFor 继承自 IActivatableView，view 直接作为 IActivatableView 传入
         ViewForMixins.WhenActivated(
-            (IActivatableView)view, // 转换为库自带的 IActivatableView 核心接口
+            view,
             d => 
             {
                 // The library hands each activation its own registration delegate; a fresh

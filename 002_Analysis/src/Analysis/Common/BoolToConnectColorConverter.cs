@@ -46,7 +46,7 @@ namespace Analysis.Common
                 isSuccess = b; // 转换为bool 类型
             }
 
-            return isSuccess && isSuccess ? successColor : failedColor; // 返回成功或失败颜色
+            return isSuccess ? successColor : failedColor; // 返回成功或失败颜色
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
