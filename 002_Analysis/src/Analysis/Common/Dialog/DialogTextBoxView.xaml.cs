@@ -16,14 +16,14 @@ public partial class DialogTextBoxView:ReactiveWindow<DialogTextBoxViewModel>
         {
             // Set on activation so the XAML bindings resolve against the view model.
             this.DataContext = ViewModel;
-            ViewModel.ClickCommand.Subscribe(pm).DisposeWith(disposables);
+            ViewModel.ClickCommand.Subscribe(CloseOnResult).DisposeWith(disposables);
             // The caller's using also disposes the view model. Disposing a CompositeDisposable
             // again has no further effect.
             this.Closed += (s, e) => ViewModel?.Dispose();
         });
     }
 
-    private void pm(bool result)
+    private void CloseOnResult(bool result)
     {
         // Any command result closes the window. Invoke keeps Close on the window's thread.
         this.Dispatcher.Invoke(this.Close);

@@ -36,10 +36,10 @@ public partial class DialogTextBoxViewModel : ReactiveObject, IDisposable
         // Falls back to the Splat locator and throws if neither supplies a logger. The
         // parameterless constructor always takes that path.
         _logger = logger ?? Locator.Current.GetService<ILogger<DialogTextBoxViewModel>>() ?? throw new InvalidOperationException("无法获取 ILogger<DialogTextBoxViewModel> 实例");
-        ClickCommand = ReactiveCommand.CreateFromTask<object, bool>(CreateClickCommand);
+        ClickCommand = ReactiveCommand.CreateFromTask<object, bool>(ExecuteClickAsync);
     }
 
-    private async Task<bool> CreateClickCommand(object isSuccess)
+    private async Task<bool> ExecuteClickAsync(object isSuccess)
     {
         // Convert.ToBoolean turns null into false and accepts a bool or "True"/"False" in any
         // case. Other strings throw FormatException.
