@@ -131,7 +131,7 @@ public partial class ChangePasswordViewModel : ReactiveObject
             };
 
             var httpResult = await AuthApi.PostWithTokenAsync<ChangePasswordRequestDto, ChangePasswordResponseDto>(
-                "api/auth/change-password",
+                AuthApi.ChangePasswordPath,
                 requestDto);
 
             // A transport failure means no usable Data, so return before dereferencing it.

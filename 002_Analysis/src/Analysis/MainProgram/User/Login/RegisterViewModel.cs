@@ -192,7 +192,7 @@ namespace Analysis.MainProgram.User.Login
                 };
 
                 var apiResult = await AuthApi.PostNoTokenAsync<RegisterRequestDto, RegisterResponseDto>(
-                    "api/auth/register", requestDto);
+                    AuthApi.RegisterPath, requestDto);
                 if (!apiResult.TransportOk)
                 {
                     ErrorMessage = apiResult.Message;
@@ -260,7 +260,7 @@ namespace Analysis.MainProgram.User.Login
                 };
 
                 var apiResult = await AuthApi.PostNoTokenAsync<SendSmsCodeRequestDto, SendSmsCodeResponseDto>(
-                    "api/auth/send-sms-code", requestDto);
+                    AuthApi.SendSmsCodePath, requestDto);
                 if (!apiResult.TransportOk)
                 {
                     ErrorMessage = apiResult.Message;
